@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// This component has no behaviour of its own.
+/// </summary>
+public class LeafHandler : MonoBehaviour {
+    // Start is called before the first frame update
+    void Start() {
+    
+    }
+
+    // Update is called once per frame
+    void Update() {
+    }
+}
