@@ -116,6 +116,13 @@ namespace PlayerInput
         }
 
         public void Vibrate(float time, float left, float right) {
+            VibrateInternal(left, right);
+            target.StartCoroutine(StopVibrating(time));
+        }
+
+        IEnumerator StopVibrating(float time) {
+            yield return new WaitForSeconds(time);
+            VibrateInternal(0, 0);
         }
 
         protected virtual void VibrateInternal(float left, float right) {
