@@ -129,13 +129,12 @@ public static class GardenScene
                 Engine.RunFrame(FrameTime);
                 XCI.Buttons.Set((XboxController.Second, XboxButton.Start), false);
                 RunSeconds(1 - FrameTime);
+                XCI.SetAxis(XboxController.First, XboxAxis.LeftStickX, 0);
             }
             else
             {
                 RunSeconds(1);
             }
-            if (second == 2)
-                XCI.SetAxis(XboxController.First, XboxAxis.LeftStickX, 0);
 
             Console.WriteLine($"after {second} s:");
             int id = 1;
