@@ -72,7 +72,7 @@ public class AnimationHandler : MonoBehaviour
    {
       // Width is split into exactly four columns, one per Direction; height is split by Frames. A
       // 256x192 sheet with 3 frames gives 64x64 cells.
-      spriteSize = new Vector3((float)animationInfo.Sheet.width * 0.25f, animationInfo.Sheet.height / animationInfo.Frames, 1);
+      spriteSize = new Vector3((float)animationInfo.Sheet.width * 0.25f, (float)animationInfo.Sheet.height / animationInfo.Frames, 1);
 
       mat.SetTexture("_MainTex", animationInfo.Sheet);
    }

@@ -57,7 +57,7 @@ public class IsoItem : MonoBehaviour {
         }
     }
 
-    void Destroy()
+    void OnDestroy()
     {
         IsoHandler iso = FindObjectOfType<IsoHandler>();
         iso.RemoveIsoItem(this);

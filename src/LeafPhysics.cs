@@ -93,6 +93,13 @@ public class LeafPhysics : MonoBehaviour {
         // Forces act only while the leaf is moving, so leaves at rest on the ground stay still.
         if (vel.sqrMagnitude > 0.01f)
         {
+            PlusX.Update(Time.deltaTime);
+            MinusX.Update(Time.deltaTime);
+            PlusZ.Update(Time.deltaTime);
+            MinusZ.Update(Time.deltaTime);
+            TorqueX.Update(Time.deltaTime);
+            TorqueZ.Update(Time.deltaTime);
+
             bool printFlag = false;
             if (Debug)
             {
@@ -133,10 +140,10 @@ public class LeafPhysics : MonoBehaviour {
             body.AddForce(new Vector3(-body.velocity.x, 0, -body.velocity.z) * SideRestitution);
         }
 
-        // Below y = -5 the component is destroyed; the GameObject itself remains.
+        // Below y = -5 the whole leaf is destroyed.
         if(transform.position.y < -5)
         {
-            GameObject.Destroy(this);
+            GameObject.Destroy(gameObject);
         }
     }
 }

@@ -93,9 +93,10 @@ public class PlayerController : MonoBehaviour
             }
 
         }
-        move.y = velY;
-        // Gravity builds up every frame, and landing resets it to 0.
+        // Gravity builds up every frame, and landing resets it to 0; it is added before the move,
+        // so every move on the ground presses down and keeps it grounded.
         velY -= Gravity * Time.deltaTime;
+        move.y = velY;
 
         // Move and collide
         gameObject.layer = LayerMask.NameToLayer("player_controller_no_collide");

@@ -72,10 +72,9 @@ public class AnimationAndDepthTests : SceneTest
             Assert.Equal(item.SetDepth, image.z, 4);
         }
 
-        // Added twice, it is still taken out by one removal.
-        var handler = UnityEngine.Object.FindObjectOfType<IsoHandler>();
-        handler.AddIsoItem(far);
-        handler.RemoveIsoItem(far);
+        // Added twice, it is still taken out once when its object is destroyed.
+        UnityEngine.Object.FindObjectOfType<IsoHandler>().AddIsoItem(far);
+        UnityEngine.Object.Destroy(far.gameObject);
         far.SetDepth = 0;
         Engine.RunFrame(FrameTime);
         Assert.Equal(0, far.SetDepth);
@@ -156,8 +155,13 @@ public class LeafTests : SceneTest
         leaf.transform.position = new Vector3(0, 3, 0);
         var stone = new GameObject("Stone").AddComponent<Rigidbody>();
         stone.transform.position = new Vector3(5, 3, 0);
+        FieldInfo plusX = typeof(LeafPhysics).GetField("PlusX", BindingFlags.NonPublic | BindingFlags.Instance);
+        Func<object> lift = () => plusX.FieldType.GetProperty("Current").GetValue(plusX.GetValue(leaf));
+        Engine.RunFrame(FrameTime);
+        object firstLift = lift();
         RunSeconds(0.5f);
         Assert.True(leaf.transform.position.y > stone.transform.position.y + 0.5f);
+        Assert.NotEqual(firstLift, lift());
 
         RunSeconds(8);
         Vector3 rest = leaf.transform.position;
@@ -168,14 +172,15 @@ public class LeafTests : SceneTest
     }
 
     [Fact]
-    public void LeafPhysicsLeavesBelowMinusFiveButTheLeafStays()
+    public void LeafBelowMinusFiveIsDestroyed()
     {
         AddCamera();
         LeafPhysics leaf = UnityEngine.Object.Instantiate(AddLeaf(AddTemplates()));
         leaf.transform.position = new Vector3(0, -4.9f, 0);
         RunSeconds(1);
         Assert.Null(leaf.gameObject.GetComponent<LeafPhysics>());
-        Assert.Contains(leaf.gameObject.GetComponent<LeafHandler>(), All<LeafHandler>());
+        Assert.Empty(All<LeafHandler>());
+        Assert.Empty(All<Rigidbody>());
     }
 }
 
@@ -307,5 +312,14 @@ public class PlayerTests : SceneTest
         Assert.True(source.ButtonDown(select));
         Input.Keys.Set(KeyCode.Return, false);
         Assert.True(source.ButtonReleasedThisFrame(select));
+
+        // The mouse 100 pixels right of the hero on screen aims straight right.
+        Camera camera = AddCamera();
+        PlayerController hero = AddPlayer("Player", null);
+        source.SetTarget(hero);
+        Vector3 screen = camera.WorldToScreenPoint(hero.transform.position);
+        Input.mousePosition = new Vector3(screen.x + 100, screen.y, 0);
+        var aim = (Vector3)source.GetType().GetMethod("GetHeroToMouseVector", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(source, null);
+        Assert.Equal(new[] { 1f, 0, 0 }, new[] { aim.x, aim.y, aim.z });
     }
 }

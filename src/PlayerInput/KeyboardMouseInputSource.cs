@@ -81,6 +81,8 @@ public class KeyboardMouseInputSource<TTarget> : InputSource<TTarget> where TTar
         // Needs a camera tagged MainCamera; Camera.main is null otherwise.
         Vector3 screenPoint = Camera.main.WorldToScreenPoint(worldPoint);
         Vector3 delta = mousePosition - screenPoint;
+        // Screen depth is no part of the direction on screen.
+        delta.z = 0;
 
         // Stupid iso
         delta.y *= perspectiveCorrectY;

@@ -133,13 +133,16 @@ namespace UnityEngine
 
         public bool isGrounded { get; private set; }
 
-        /// <summary>Moves by motion, standing on a collider of another object met under it.</summary>
+        /// <summary>
+        /// Moves by motion, standing on a collider of another object met under it; as in Unity, a
+        /// move with no downward part meets nothing below and is not grounded.
+        /// </summary>
         public void Move(Vector3 motion)
         {
             Vector3 target = transform.position + motion;
             var down = new Ray(new Vector3(target.x, transform.position.y + Skin, target.z), Vector3.down);
             isGrounded = false;
-            if (motion.y <= 0 && Physics.Cast(down, out RaycastHit hit, 2 * Skin - motion.y, ~0, gameObject))
+            if (motion.y < 0 && Physics.Cast(down, out RaycastHit hit, 2 * Skin - motion.y, ~0, gameObject))
             {
                 target.y = hit.point.y;
                 isGrounded = true;

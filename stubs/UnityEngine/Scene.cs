@@ -34,10 +34,25 @@ namespace UnityEngine
             return (T)clones[original];
         }
 
-        /// <summary>Takes a component off its object; it gets no more calls.</summary>
+        /// <summary>
+        /// Takes a component off its object, or an object and its children out of the scene; a
+        /// started behaviour gets OnDestroy, then no more calls.
+        /// </summary>
         public static void Destroy(Object obj)
         {
+            if (obj is GameObject gameObject)
+            {
+                foreach (Transform child in gameObject.transform.children.ToList())
+                    Destroy(child.gameObject);
+                foreach (Component part in gameObject.components.ToList())
+                    Destroy(part);
+                gameObject.transform.Attach(null);
+                GameObject.scene.Remove(gameObject);
+                return;
+            }
             var component = (Component)obj;
+            if (component is MonoBehaviour behaviour && behaviour.started)
+                Engine.Send(behaviour, "OnDestroy");
             component.destroyed = true;
             component.gameObject.components.Remove(component);
         }
@@ -294,7 +309,7 @@ namespace UnityEngine
                 Send(behaviour, message);
         }
 
-        static void Send(MonoBehaviour behaviour, string message)
+        internal static void Send(MonoBehaviour behaviour, string message)
         {
             MethodInfo method = behaviour.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes);
             if (method != null && Alive(behaviour))
