@@ -30,7 +30,7 @@ public class AnimationHandler : MonoBehaviour
 
    AnimationInfo animationInfo;
 
-   Vector3 spriteSize = new Vector2();
+   Vector3 spriteSize = new Vector3();
    List<Vector3> verts = new List<Vector3> {
       new Vector3(1, 1, 0),
       new Vector3(1, -1, 0),
@@ -72,7 +72,7 @@ public class AnimationHandler : MonoBehaviour
    {
       // Width is split into exactly four columns, one per Direction; height is split by Frames. A
       // 256x192 sheet with 3 frames gives 64x64 cells.
-      spriteSize = new Vector3((float)animationInfo.Sheet.width * 0.25f, (float)animationInfo.Sheet.height / animationInfo.Frames, 1);
+      spriteSize = new Vector3(animationInfo.Sheet.width * 0.25f, (float)animationInfo.Sheet.height / animationInfo.Frames, 1);
 
       mat.SetTexture("_MainTex", animationInfo.Sheet);
    }
@@ -82,7 +82,6 @@ public class AnimationHandler : MonoBehaviour
       // Offset is measured from the top of the cell, so it is flipped into the mesh's bottom-up Y;
       // the pivot ends up at the offset pixel.
       var flippedOffset = new Vector3(animationInfo.Offset.x, spriteSize.y - animationInfo.Offset.y, 0);
-      var offsetScale = new Vector3(spriteSize.x, spriteSize.y);
       verts[0] = (Vector3.Scale(new Vector3(1, 1, 0), spriteSize) - flippedOffset) * PixelScale;
       verts[1] = (Vector3.Scale(new Vector3(1, 0, 0), spriteSize) - flippedOffset) * PixelScale;
       verts[2] = (Vector3.Scale(new Vector3(0, 0, 0), spriteSize) - flippedOffset) * PixelScale;
@@ -91,17 +90,17 @@ public class AnimationHandler : MonoBehaviour
       mesh.SetVertices(verts);
 
       // U picks the column for Dir. With four columns, Dir 2 gives minU 0.5 and maxU 0.75.
-      float minU = (int)Dir * spriteSize.x / (float)animationInfo.Sheet.width;
-      float maxU = minU + spriteSize.x / (float)animationInfo.Sheet.width;
+      float minU = (int)Dir * spriteSize.x / animationInfo.Sheet.width;
+      float maxU = minU + spriteSize.x / animationInfo.Sheet.width;
       // V counts from the bottom of the texture, so frame 0 is the top row. With 3 frames, frame 0
       // gives minV 2/3.
-      float minV = (float)(animationInfo.Frames - Frame - 1) * spriteSize.y / animationInfo.Sheet.height;
+      float minV = (animationInfo.Frames - Frame - 1) * spriteSize.y / animationInfo.Sheet.height;
       float maxV = minV + spriteSize.y / animationInfo.Sheet.height;
 
-      uvs[0] = new Vector3(maxU, maxV);
-      uvs[1] = new Vector3(maxU, minV);
-      uvs[2] = new Vector3(minU, minV);
-      uvs[3] = new Vector3(minU, maxV);
+      uvs[0] = new Vector2(maxU, maxV);
+      uvs[1] = new Vector2(maxU, minV);
+      uvs[2] = new Vector2(minU, minV);
+      uvs[3] = new Vector2(minU, maxV);
 
       mesh.SetUVs(0, uvs);
 

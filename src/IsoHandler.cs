@@ -99,10 +99,6 @@ public class IsoHandler : MonoBehaviour {
         camUp = mainCamera.transform.up;
         camPos = mainCamera.transform.position;
 
-        float height = mainCamera.orthographicSize * 2;
-        float width = height * mainCamera.aspect;
-        Vector3 topLeft = mainCamera.ViewportToWorldPoint(new Vector3());
-
         ordered.Clear();
         // Depths start 10 units in front of the camera and grow by 0.01 per placed item.
         nextDepth = 10;
@@ -128,7 +124,6 @@ public class IsoHandler : MonoBehaviour {
         reverseRay.direction = -camForward;
 
         var mask = LayerMask.GetMask("iso_piece", "leaf", "player_controller");
-        var isoMask = LayerMask.GetMask("iso_piece");
 
         RaycastHit hit = new RaycastHit();
 
@@ -186,7 +181,7 @@ public class IsoHandler : MonoBehaviour {
         {
             var item = allList[i];
             Visit(item);
-            for (; i < num && allList[i].MarkPerm; ++i) { };
+            for (; i < num && allList[i].MarkPerm; ++i) { }
             --i;
         }
     }
