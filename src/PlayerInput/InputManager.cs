@@ -16,22 +16,22 @@ namespace PlayerInput
         /// <summary>
         /// Player slots are handed out in this order; a slot is used once and never freed.
         /// </summary>
-        public static readonly List<InputManager.PlayerInfo> PotentialPlayers = new List<InputManager.PlayerInfo>() {
-            new InputManager.PlayerInfo{
+        public static readonly List<PlayerInfo> PotentialPlayers = new List<PlayerInfo>() {
+            new PlayerInfo{
                 ID = 1
             },
-            new InputManager.PlayerInfo{
+            new PlayerInfo{
                 ID = 2
             },
-            new InputManager.PlayerInfo{
+            new PlayerInfo{
                 ID = 3
             },
-            new InputManager.PlayerInfo{
+            new PlayerInfo{
                 ID = 4
             },
         };
         Dictionary<XboxCtrlrInput.XboxController, InputSource<PlayerController>> controllersToInput = new Dictionary<XboxCtrlrInput.XboxController, InputSource<PlayerController>>();
-        HashSet<InputManager.PlayerInfo> usedPlayers = new HashSet<InputManager.PlayerInfo>();
+        HashSet<PlayerInfo> usedPlayers = new HashSet<PlayerInfo>();
 
         public enum UICorner
         {
@@ -45,10 +45,10 @@ namespace PlayerInput
         // Start is called before the first frame update
         void Start() {
             // Connect player 0
-            RegisterControllerToPlayer(XboxCtrlrInput.XboxController.First, FindObjectOfType<PlayerController>(), InputManager.PotentialPlayers[0]);
+            RegisterControllerToPlayer(XboxCtrlrInput.XboxController.First, FindObjectOfType<PlayerController>(), PotentialPlayers[0]);
     }
 
-        public System.Action OnPlayerAdded;
+        public Action OnPlayerAdded;
 
         /// <summary>
         /// Lazy query over the live dictionary, so it reflects players joined later.
@@ -64,8 +64,8 @@ namespace PlayerInput
 
                 // A controller joins only once, when Start is pressed and it has no player yet.
                 if (XboxCtrlrInput.XCI.GetButtonDown(XboxCtrlrInput.XboxButton.Start, controller) && !controllersToInput.ContainsKey(controller)) {
-                    InputManager.PlayerInfo? newPlayerInfo = null;
-                    foreach (var playerInfo in InputManager.PotentialPlayers) {
+                    PlayerInfo? newPlayerInfo = null;
+                    foreach (var playerInfo in PotentialPlayers) {
                         if (!usedPlayers.Contains(playerInfo)) {
                             newPlayerInfo = playerInfo;
                             break;

@@ -15,7 +15,7 @@ public class XboxControllerInputSource<TTarget> : InputSource<TTarget> where TTa
     public static IEnumerable<XboxController> AllControllers { get { return allControllers; } }
 
     static XboxControllerInputSource() {
-        allControllers = new List<XboxController>() { XboxCtrlrInput.XboxController.First, XboxCtrlrInput.XboxController.Second, XboxCtrlrInput.XboxController.Third, XboxCtrlrInput.XboxController.Fourth };
+        allControllers = new List<XboxController>() { XboxController.First, XboxController.Second, XboxController.Third, XboxController.Fourth };
     }
 
     Dictionary<InputButton, XboxButton> buttonMapping = new Dictionary<InputButton, XboxButton>() {
